@@ -15,7 +15,6 @@ using ObveLor.Core.Model.Entities;
 using ObveLor.Core.Model.Roles;
 using ObveLor.Core.Model.Acts;
 using ObveLor.Core.Model.Acts.Snw;
-using ObveLor.Core.Model.Protocol;
 
 namespace ObveLor.Core.Model.Json.Formatter
 {

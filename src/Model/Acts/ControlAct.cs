@@ -1,0 +1,9 @@
+namespace ObveLor.Core.Model.Acts
+{
+    /// <summary>
+    /// An act that controls other acts
+    /// </summary>
+    public class ControlAct : Act
+    {
+    }
+}

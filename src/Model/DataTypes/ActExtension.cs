@@ -1,0 +1,31 @@
+using System;
+using ObveLor.Core.Model.Acts;
+
+namespace ObveLor.Core.Model.DataTypes
+{
+    /// <summary>
+    /// An extension value of an act
+    /// </summary>
+    public class ActExtension : VersionedAssociation<Act>
+    {
+        /// <summary>
+        /// Gets or sets the extension type
+        /// </summary>
+        public ExtensionType ExtensionType { get; set; }
+
+        /// <summary>
+        /// Gets or sets the key of the extension type
+        /// </summary>
+        public Guid? ExtensionTypeKey { get; set; }
+
+        /// <summary>
+        /// Gets or sets the extension value string
+        /// </summary>
+        public string ExtensionValueString { get; set; }
+
+        /// <summary>
+        /// Gets or sets the extension value xml
+        /// </summary>
+        public byte[] ExtensionValueXml { get; set; }
+    }
+}

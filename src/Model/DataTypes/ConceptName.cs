@@ -1,0 +1,35 @@
+using System;
+
+namespace ObveLor.Core.Model.DataTypes
+{
+    /// <summary>
+    /// A name of a concept in one language
+    /// </summary>
+    public class ConceptName : VersionedAssociation<Concept>
+    {
+        /// <summary>
+        /// Gets or sets the language
+        /// </summary>
+        public string Language { get; set; }
+
+        /// <summary>
+        /// Gets or sets the name
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Gets or sets the phonetic algorithm
+        /// </summary>
+        public PhoneticAlgorithm PhoneticAlgorithm { get; set; }
+
+        /// <summary>
+        /// Gets or sets the key of the phonetic algorithm
+        /// </summary>
+        public Guid? PhoneticAlgorithmKey { get; set; }
+
+        /// <summary>
+        /// Gets or sets the phonetic code
+        /// </summary>
+        public string PhoneticCode { get; set; }
+    }
+}
