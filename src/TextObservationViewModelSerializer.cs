@@ -753,11 +753,10 @@ namespace ObveLor.Core.Model.Json.Formatter
             TextObservation retVal = new TextObservation();
 
             int currentDepth = r.Depth;
-            // The stop depth depends on where the caller left the reader. Starting on a property
-            // name, the loop ends at an EndObject of that same depth. Starting on any other token,
-            // it ends at an EndObject one level up. Example: a non-property token at depth 2 gives
-            // a stop depth of 1.
-            if (r.TokenType != JsonToken.PropertyName)
+            // The stop depth is that of the EndObject closing this object. Starting on StartObject,
+            // it is the same depth. Starting inside the object (on a $type value handed on by
+            // another formatter), it is one level up. Example: a $type value at depth 2 gives 1.
+            if (r.TokenType != JsonToken.StartObject)
                 currentDepth--;
             while (r.Read())
             {
