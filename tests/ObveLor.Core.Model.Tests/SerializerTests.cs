@@ -57,5 +57,24 @@ namespace ObveLor.Core.Model.Tests
             Assert.Throws<JsonSerializationException>(() => formatter.Deserialize(r, typeof(NonVersionedEntityData), new JsonSerializationContext(null, m_serializer, null, null)));
             Assert.Throws<ArgumentNullException>(() => m_serializer.Serialize(null));
         }
+
+        [Fact]
+        public void BaseFormatterHandsOnToTheTypeNamed()
+        {
+            // id is read before $type by the base formatter and copied onto the subtype's result
+            var key = Guid.NewGuid();
+            var back = m_serializer.DeSerialize<NonVersionedEntityData>("{\"id\":\"" + key + "\",\"$type\":\"ConceptClass\",\"name\":\"Other\"}");
+            var conceptClass = Assert.IsType<ObveLor.Core.Model.DataTypes.ConceptClass>(back);
+            Assert.Equal(key, conceptClass.Key);
+            Assert.Equal("Other", conceptClass.Name);
+        }
+
+        [Fact]
+        public void UnknownPropertiesAreSkippedAndNullKeepsTheDefault()
+        {
+            var back = m_serializer.DeSerialize<ObveLor.Core.Model.DataTypes.ConceptClass>("{\"$type\":\"ConceptClass\",\"other\":{\"a\":[1,{\"b\":2}]},\"mnemonic\":null,\"name\":\"Other\"}");
+            Assert.Null(back.Mnemonic);
+            Assert.Equal("Other", back.Name);
+        }
     }
 }
