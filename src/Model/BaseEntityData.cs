@@ -47,10 +47,5 @@ namespace ObveLor.Core.Model
         /// Gets or sets the obsoletion time in its XML form
         /// </summary>
         public string ObsoletionTimeXml { get; set; }
-
-        /// <summary>
-        /// Gets the obsoletion time, else the creation time
-        /// </summary>
-        public override DateTimeOffset? ModifiedOn { get { return this.ObsoletionTime ?? this.CreationTime; } }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 
 namespace ObveLor.Core.Model
@@ -15,7 +16,7 @@ namespace ObveLor.Core.Model
         {
             foreach (var p in typeof(TObject).GetProperties().Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0))
             {
-                object value = p.GetValue(from), defaultValue = p.PropertyType.IsValueType && System.Nullable.GetUnderlyingType(p.PropertyType) == null ? System.Activator.CreateInstance(p.PropertyType) : null;
+                object value = p.GetValue(from), defaultValue = p.PropertyType.IsValueType && Nullable.GetUnderlyingType(p.PropertyType) == null ? Activator.CreateInstance(p.PropertyType) : null;
                 if (value == null || value.Equals(defaultValue))
                     continue;
                 var current = p.GetValue(to);

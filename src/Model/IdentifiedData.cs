@@ -18,8 +18,8 @@ namespace ObveLor.Core.Model
         public LoadState LoadState { get; set; }
 
         /// <summary>
-        /// Gets when the object was last changed, from the times it holds; null when it holds none
+        /// Gets when the object was last changed; an identified object holds no times, so null
         /// </summary>
-        public virtual DateTimeOffset? ModifiedOn { get { return null; } }
+        public DateTimeOffset? ModifiedOn { get { return null; } }
     }
 }

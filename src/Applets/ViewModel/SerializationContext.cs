@@ -15,39 +15,25 @@ namespace ObveLor.Core.Applets.ViewModel
         // The view model description that selects the properties, or null for all of them
         private readonly ViewModelDescription m_description;
 
+        // The object this context is for
+        private readonly object m_instance;
+
         /// <summary>
-        /// Creates a new serialization context
+        /// Creates a context for <paramref name="instance"/> within <paramref name="parent"/>
         /// </summary>
-        public SerializationContext(string propertyName, object instance, SerializationContext parent, ViewModelDescription description)
+        protected SerializationContext(object instance, SerializationContext parent, ViewModelDescription description)
         {
-            this.PropertyName = propertyName;
-            this.Instance = instance;
-            this.Parent = parent;
+            this.m_instance = instance;
             this.m_description = description;
             this.m_missTargets = parent?.m_missTargets ?? new HashSet<KeyValuePair<string, Guid>>();
         }
-
-        /// <summary>
-        /// Gets the name of the property that holds the instance
-        /// </summary>
-        public string PropertyName { get; }
-
-        /// <summary>
-        /// Gets the object this context is for
-        /// </summary>
-        public object Instance { get; }
-
-        /// <summary>
-        /// Gets the context of the object that holds this one
-        /// </summary>
-        public SerializationContext Parent { get; }
 
         /// <summary>
         /// Gets the property names the description selects for the instance's type, or null when it selects none
         /// </summary>
         private ICollection<string> SelectedProperties
         {
-            get { return this.Instance == null ? null : this.m_description?.GetProperties(this.Instance.GetType().Name); }
+            get { return this.m_instance == null ? null : this.m_description?.GetProperties(this.m_instance.GetType().Name); }
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace ObveLor.Core.Applets.ViewModel.Description
         /// <summary>
         /// Gets the property names selected for <paramref name="typeName"/>, or null when none are
         /// </summary>
-        public ICollection<string> GetProperties(string typeName)
+        internal ICollection<string> GetProperties(string typeName)
         {
             HashSet<string> retVal;
             return this.m_properties.TryGetValue(typeName, out retVal) ? retVal : null;

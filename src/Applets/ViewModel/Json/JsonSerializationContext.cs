@@ -6,10 +6,11 @@ namespace ObveLor.Core.Applets.ViewModel.Json
     public class JsonSerializationContext : SerializationContext
     {
         /// <summary>
-        /// Creates a new JSON serialization context
+        /// Creates a JSON serialization context for <paramref name="instance"/> within <paramref name="parent"/>
         /// </summary>
+        /// <param name="propertyName">The property that holds the instance</param>
         public JsonSerializationContext(string propertyName, JsonViewModelSerializer jsonContext, object instance, SerializationContext parent)
-            : base(propertyName, instance, parent, jsonContext.ViewModel)
+            : base(instance, parent, jsonContext.ViewModel)
         {
             this.JsonContext = jsonContext;
         }
