@@ -114,7 +114,7 @@ namespace ObveLor.Core.Applets.ViewModel.Json
             }
             else if (value is Enum)
                 w.WriteValue(value.ToString());
-            else if (Type.GetTypeCode(value.GetType()) != TypeCode.Object || value is Guid || value is DateTimeOffset || value is byte[] || value is TimeSpan)
+            else if (Type.GetTypeCode(value.GetType()) != TypeCode.Object || value is Guid || value is DateTimeOffset || value is byte[])
                 w.WriteValue(value);
             else
                 DefaultViewModelTypeFormatter.Serializer.Serialize(w, value);
